@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace NET2CsSQL.BObject
+{
+    /// <summary>
+    /// The cells of a row, in column order.
+    /// </summary>
+    public class CellCollection : List<Cell>
+    {
+    }
+}

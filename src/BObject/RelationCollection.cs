@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace NET2CsSQL.BObject
+{
+    /// <summary>
+    /// The foreign keys, one per column pair.
+    /// </summary>
+    public class RelationCollection : List<Relation>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace NET2CsSQL.BObject
+{
+    /// <summary>
+    /// The views of a project.
+    /// </summary>
+    public class ViewTableCollection : List<View>
+    {
+    }
+}
