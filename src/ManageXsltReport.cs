@@ -40,6 +40,8 @@ namespace NET2CsSQL.BData
                         System.Xml.Xsl.XslCompiledTransform xslTransform = new System.Xml.Xsl.XslCompiledTransform(true);
                         // The HTML is written as Windows-1252 even though Traces.xml is UTF-8.
                         // Characters that code page cannot represent are replaced in the report.
+                        // .NET knows that code page only once the code-pages provider is registered.
+                        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                         StreamWriter sw = new StreamWriter(sReportHtmlPath, false, Encoding.GetEncoding(1252));
 
                         oXmlDoc.Load(sXmlTracesPath);
@@ -49,8 +51,9 @@ namespace NET2CsSQL.BData
                         if (File.Exists(sReportHtmlPath))
                         {
                             // Opens the HTML file with the shell's default handler for .html
-                            // files.
-                            Process.Start(sReportHtmlPath);
+                            // files (xdg-open on Linux); without UseShellExecute .NET would try to
+                            // run the file itself.
+                            Process.Start(new ProcessStartInfo(sReportHtmlPath) { UseShellExecute = true });
                         }
  
                     }
