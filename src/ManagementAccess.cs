@@ -509,8 +509,8 @@ namespace NET2CsSQL.BData
 
             /// <summary>
             /// Runs one statement on a freshly opened connection and reports the result through the
-            /// event. Only InvalidOperationException is caught, so an OleDbException reaches the
-            /// caller and the connection stays open.
+            /// event. A statement that fails throws OleDbException, which is caught, reported and
+            /// returned as false.
             /// </summary>
             public bool ExecuteRequestNonQuery(string sRequest, string sConnectionString)
             {
@@ -530,7 +530,7 @@ namespace NET2CsSQL.BData
                     // Subscribers get the success message before this method returns true.
                     this.LaunchDelegueGenerationProgress(sRequest, sMessage, false);
                 }
-                catch (System.InvalidOperationException oE)
+                catch (System.Data.OleDb.OleDbException oE)
                 {
                     bSuccess = false;
                     string sMessage = "error : " +oE.Message.ToString();
