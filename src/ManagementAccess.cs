@@ -172,6 +172,7 @@ namespace NET2CsSQL.BData
                                 oCurrentTable.Columns.Add(oColumn);
                             }
                             oDataReader.Close();
+                            oCurrentTable.Rows = ExtractData(oCurrentTable);
 
                             oTableCollection.Add(oCurrentTable);
                         }

@@ -78,7 +78,7 @@ namespace NET2CsSQL.BData
                         oTable.TableName = x["Table_Name"].ToString().Replace("$", "");
                         string sTableNameTemp = x["TABLE_NAME"].ToString();
                         // KeyInfo makes GetSchemaTable fill IsKey and AllowDBNull; the rows
-                        // themselves are never read.
+                        // are read afterwards by GetDataOfTable.
                         OleDbCommand sqlCommande = new OleDbCommand("SELECT * FROM [" + sTableNameTemp + "]", this.oOleDbConnection);
                         dr = sqlCommande.ExecuteReader(CommandBehavior.KeyInfo);
                         foreach (DataRow ChampDr in dr.GetSchemaTable().Rows)
@@ -104,6 +104,7 @@ namespace NET2CsSQL.BData
                             oTable.Columns.Add(oColumn);
                         }
                         dr.Close();
+                        oTable.Rows = this.GetDataOfTable(oTable);
                         oTables.Add(oTable);
                     }
                 }

@@ -236,6 +236,7 @@ namespace NET2CsSQL.BData
                                         oCurrentTable.Columns.Add(oColumn);
                                     }
                                     oDataReader.Close();
+                                    oCurrentTable.Rows = ExtractViewData(oCurrentTable);
 
                                     oTableCollection.Add(oCurrentTable);                                    
                                     break;
@@ -337,6 +338,7 @@ namespace NET2CsSQL.BData
                                         oCurrentTable.Columns.Add(oColumn);
                                     }
                                     oDataReader.Close();
+                                    oCurrentTable.Rows = ExtractData(oCurrentTable);
 
                                     oTableCollection.Add(oCurrentTable);
                                 }

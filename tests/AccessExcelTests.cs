@@ -20,6 +20,7 @@ namespace BackEnd.Tests
             "CREATE TABLE Orders (OrderId INTEGER PRIMARY KEY AUTOINCREMENT, CustomerId LONG NOT NULL REFERENCES Customer (Id), Label TEXT(20))",
             "CREATE VIEW CustomerOrders AS SELECT Customer.Name, Orders.Label FROM Customer INNER JOIN Orders ON Orders.CustomerId = Customer.Id",
             "INSERT INTO Customer (Name, Active) VALUES ('Ann', 1)",
+            "INSERT INTO Customer (Name, Code) VALUES ('Bob', 'B')",
             "INSERT INTO Orders (CustomerId, Label) VALUES (1, 'First')",
         };
 
@@ -52,6 +53,9 @@ namespace BackEnd.Tests
             View oView = oProject.Views.Single();
             Assert.Equal("CustomerOrders", oView.ViewName);
             Assert.Equal(new[] { "Name:char(50)", "Label:char(20)" }, oView.Columns.Select(oColumn => oColumn.ColumnName + ":" + oColumn.Type));
+            Assert.Equal(new[] { "1|Ann|||1||||", "2|Bob|B||||||" }, oCustomer.Rows.Select(oRow => string.Join("|", oRow.Cells.Select(oCell => oCell.Value))));
+            new ManagementXml().GenerateXml(oProject, oFolder.File("shop.xml"));
+            Assert.Contains("<Name>Bob</Name>", File.ReadAllText(oFolder.File("shop.xml")));
         }
 
         [Fact]
@@ -85,6 +89,7 @@ namespace BackEnd.Tests
             Assert.False(oAccess.ExecuteRequestNonQuery("INSERT INTO Missing VALUES (1)", AccessConnection(oFolder)));
             // The connection was closed after the failure, so the next statement can open it.
             Assert.True(oAccess.ExecuteRequestNonQuery("CREATE TABLE Customer (Id INTEGER PRIMARY KEY)", AccessConnection(oFolder)));
+            Assert.Empty(oAccess.Load(AccessConnection(oFolder)).Tables.Single().Rows);
             DataTable oRows = oAccess.ExecuteFillRequest("SELECT * FROM Missing", AccessConnection(oFolder));
 
             Assert.Equal(0, oRows.Rows.Count);
@@ -116,6 +121,7 @@ namespace BackEnd.Tests
             Table oSheet = oProject.Tables.Single();
             Assert.Equal("Clients", oSheet.TableName);
             Assert.Equal(new[] { "Id:char(250)", "Active:char(250)", "Born:char(250)", "Name:char(250)" }, oSheet.Columns.Select(oColumn => oColumn.ColumnName + ":" + oColumn.Type));
+            Assert.Equal(new object[] { "1", "1", "2020-01-01", "Ann" }, oSheet.Rows.Single().Cells.Select(oCell => oCell.Value));
             Assert.Equal("1|1|2020-01-01|Ann", string.Join("|", oRows.Rows.Cast<DataRow>().Single().ItemArray));
         }
 

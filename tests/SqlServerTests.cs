@@ -58,6 +58,9 @@ namespace BackEnd.Tests
             View oView = oProject.Views.Single();
             Assert.Equal("CustomerOrders", oView.ViewName);
             Assert.Equal(new[] { "Name:char(40)", "Label:char(20)" }, oView.Columns.Select(oColumn => oColumn.ColumnName + ":" + oColumn.Type));
+            Assert.Equal("1|Ann", string.Join("|", oCustomer.Rows.Single().Cells.Take(2).Select(oCell => oCell.Value)));
+            Assert.Equal("1|1|First", string.Join("|", oProject.Tables[1].Rows.Single().Cells.Select(oCell => oCell.Value)));
+            Assert.Equal("Ann|First", string.Join("|", oView.Rows.Single().Cells.Select(oCell => oCell.Value)));
         }
 
         [Fact]
