@@ -41,22 +41,30 @@ namespace NET2CsSQL.BData
             // Assumes oSqlConnection was already created by CreateConnection,
             // ExecuteRequestNonQuery or ExecuteFillRequest; Load does not set it.
             oSqlConnection.Open();
-            sqlCommande.Connection = oSqlConnection;
-            sqlCommande.CommandType = CommandType.Text;
-            sqlCommande.CommandText = "SELECT name  FROM sysobjects  WHERE type='P'";
-            MySqlDataReader dr = sqlCommande.ExecuteReader();
-            dt.Load(dr);
-            dr.Close();
-            foreach (DataRow x in dt.Rows)
+            try
             {
-                StoredProcedure oStoredProcedure = new StoredProcedure();
-                oStoredProcedure.Name = x["name"].ToString();
-                // Runs while the same connection is open; the first reader was already read into
-                // dt and closed so this command can use the connection.
-                oStoredProcedure.Value = this.ExtractStoredText(oStoredProcedure.Name);
-                oProcedureStoquee.Add(oStoredProcedure);
+                sqlCommande.Connection = oSqlConnection;
+                sqlCommande.CommandType = CommandType.Text;
+                sqlCommande.CommandText = "SELECT name  FROM sysobjects  WHERE type='P'";
+                MySqlDataReader dr = sqlCommande.ExecuteReader();
+                dt.Load(dr);
+                dr.Close();
+                foreach (DataRow x in dt.Rows)
+                {
+                    StoredProcedure oStoredProcedure = new StoredProcedure();
+                    oStoredProcedure.Name = x["name"].ToString();
+                    // Runs while the same connection is open; the first reader was already read
+                    // into dt and closed so this command can use the connection.
+                    oStoredProcedure.Value = this.ExtractStoredText(oStoredProcedure.Name);
+                    oProcedureStoquee.Add(oStoredProcedure);
+                }
+                dr.Close();
             }
-            dr.Close();
+            finally
+            {
+                // Closed on every path, so that a later call can open the connection again.
+                oSqlConnection.Close();
+            }
             return oProcedureStoquee;
         }
         public string ExtractStoredText(string sCurrentStoredProcedure)

@@ -60,28 +60,35 @@ namespace NET2CsSQL.BData
             SqlCommand oCommand = new SqlCommand();
             StoredProcedureCollection oCollectionProcedure = new StoredProcedureCollection();
 
-            // This throws if the connection is already open.
+            // This throws if the connection is already open, so it is closed again in finally.
             oSqlConnection.Open();
-            oCommand.Connection = oSqlConnection;
-            oCommand.CommandType = CommandType.Text;
-            oCommand.CommandText = "SELECT name "
-                                 + " FROM sysobjects "
-                                 + " WHERE type='P'";
-
-            SqlDataReader oDataReader = oCommand.ExecuteReader();
-            // The name list is buffered into a DataTable first, because a SqlConnection allows
-            // only one open reader unless MARS is enabled, and ExtractStoredText needs its own.
-            oTable.Load(oDataReader);
-            oDataReader.Close();
-
-            foreach (DataRow iRow in oTable.Rows)
+            try
             {
-                StoredProcedure oProcedure = new StoredProcedure();
-                oProcedure.Name = iRow["name"].ToString();
-                oProcedure.Value = ExtractStoredText(oProcedure.Name);
-                oCollectionProcedure.Add(oProcedure);
+                oCommand.Connection = oSqlConnection;
+                oCommand.CommandType = CommandType.Text;
+                oCommand.CommandText = "SELECT name "
+                                     + " FROM sysobjects "
+                                     + " WHERE type='P'";
+
+                SqlDataReader oDataReader = oCommand.ExecuteReader();
+                // The name list is buffered into a DataTable first, because a SqlConnection allows
+                // only one open reader unless MARS is enabled, and ExtractStoredText needs its own.
+                oTable.Load(oDataReader);
+                oDataReader.Close();
+
+                foreach (DataRow iRow in oTable.Rows)
+                {
+                    StoredProcedure oProcedure = new StoredProcedure();
+                    oProcedure.Name = iRow["name"].ToString();
+                    oProcedure.Value = ExtractStoredText(oProcedure.Name);
+                    oCollectionProcedure.Add(oProcedure);
+                }
+                oDataReader.Close();
             }
-            oDataReader.Close();
+            finally
+            {
+                oSqlConnection.Close();
+            }
             return oCollectionProcedure;
         }
 

@@ -74,6 +74,8 @@ namespace BackEnd.Tests
 
             Assert.Equal(new[] { "CountOrders:" + sCountOrders, "GetCustomers:" + sGetCustomers },
                 aProcedures.Select(oProcedure => oProcedure.Name + ":" + oProcedure.Value).Order());
+            // The connection was closed again, so the list can be asked for once more.
+            Assert.Equal(2, oSqlServer.FindStordProcedures().Count);
         }
 
         [Fact]
