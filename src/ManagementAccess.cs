@@ -545,13 +545,14 @@ namespace NET2CsSQL.BData
             }
 
             /// <summary>
-            /// Fills a table from a query over the current field connection. The connection string
-            /// argument is not used. Fill opens and closes a closed connection itself. On an
-            /// OleDbException the table is returned empty or partly filled.
+            /// Fills a table from a query over a new connection from the string, which Fill opens
+            /// and closes itself. On an OleDbException the table is returned empty or partly
+            /// filled.
             /// </summary>
             public DataTable ExecuteFillRequest(string sRequest, string sConnectionString)
             {
 
+                oOleDbConnection = new OleDbConnection(sConnectionString);
                 OleDbDataAdapter oDataAdapter = new OleDbDataAdapter();
                 DataTable oTable = new DataTable();
                 try

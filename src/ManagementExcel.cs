@@ -263,13 +263,14 @@ namespace NET2CsSQL.BData
         public DataTable ExecuteFillRequest(string sRequest, string sConnectionString)
         {
 
+            oOleDbConnection = new OleDbConnection(sConnectionString);
             OleDbDataAdapter oOleDbDataAdapter = new OleDbDataAdapter();
             DataTable TablePrincipale = new DataTable();
             try
             {
                 oOleDbDataAdapter.SelectCommand = new System.Data.OleDb.OleDbCommand();
-                // Uses whatever connection the last GetProject or ExecuteRequestNonQuery left,
-                // which is closed by then; Fill opens and closes a closed connection itself.
+                // A new connection from the given string; Fill opens and closes a closed
+                // connection itself.
                 oOleDbDataAdapter.SelectCommand.Connection = this.oOleDbConnection;
                 oOleDbDataAdapter.SelectCommand.CommandType = System.Data.CommandType.Text;
                 oOleDbDataAdapter.SelectCommand.CommandText = sRequest;

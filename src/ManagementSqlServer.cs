@@ -694,13 +694,14 @@ namespace NET2CsSQL.BData
             }
 
             /// <summary>
-            /// Uses the existing connection field, and the string argument is ignored. Fill opens a
-            /// closed connection and closes it again. On a SqlException the table is returned
-            /// empty.
+            /// Uses a new connection from the string, which Fill opens and closes again. On a
+            /// SqlException the table is returned empty.
             /// </summary>
             public DataTable ExecuteFillRequest(string sRequest, string sConnectionString)
             {
                 
+                oSqlConnection = new SqlConnection();
+                oSqlConnection.ConnectionString = sConnectionString;
                 SqlDataAdapter oDataAdapter = new SqlDataAdapter();
                 DataTable oTable = new DataTable();
                 try

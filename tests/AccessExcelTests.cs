@@ -74,6 +74,8 @@ namespace BackEnd.Tests
             DataTable oRows = oAccess.ExecuteFillRequest("SELECT Name, Label FROM CustomerOrders", AccessConnection(oFolder));
 
             Assert.Equal("Ann|First", string.Join("|", oRows.Rows.Cast<DataRow>().Single().ItemArray));
+            // A query runs on the database that its own connection string names.
+            Assert.Equal(2, new ManagementAccess().ExecuteFillRequest("SELECT * FROM Customer", AccessConnection(oFolder)).Rows.Count);
             Assert.All(aEvents, sMessage => Assert.Equal("succes .", sMessage));
             Assert.Equal(aAccessDatabase.Length + 1, aEvents.Count);
         }
@@ -123,6 +125,7 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "Id:char(250)", "Active:char(250)", "Born:char(250)", "Name:char(250)" }, oSheet.Columns.Select(oColumn => oColumn.ColumnName + ":" + oColumn.Type));
             Assert.Equal(new object[] { "1", "1", "2020-01-01", "Ann" }, oSheet.Rows.Single().Cells.Select(oCell => oCell.Value));
             Assert.Equal("1|1|2020-01-01|Ann", string.Join("|", oRows.Rows.Cast<DataRow>().Single().ItemArray));
+            Assert.Single(new ManagementExcel().ExecuteFillRequest("SELECT * FROM [Clients$]", ExcelConnection(oFolder)).Rows);
         }
 
         [Fact]

@@ -91,6 +91,8 @@ namespace BackEnd.Tests
             bool bSuccess = oSqlServer.ExecuteRequestNonQuery("INSERT INTO [Missing] VALUES (1)", Connection(oFolder));
 
             Assert.Equal("Ann|First", string.Join("|", oRows.Rows.Cast<DataRow>().Single().ItemArray));
+            // A query runs on the database that its own connection string names.
+            Assert.Single(new ManagementSqlServer().ExecuteFillRequest("SELECT * FROM [Customer]", Connection(oFolder)).Rows);
             Assert.False(bSuccess);
             Assert.Equal(new[] { "False SELECT [Name], [Label] FROM [CustomerOrders]", "True INSERT INTO [Missing] VALUES (1)" }, aEvents);
         }
