@@ -454,7 +454,7 @@ namespace NET2CsSQL.BData
             /// <summary>
             /// Maps a .NET type name to a SQL type by substring checks in order, so a later match
             /// overrides an earlier one. "System.Int32" matches "int" and becomes "int".
-            /// "System.Byte[]" becomes "image", and so does a plain Byte. An unmatched type (for
+            /// "System.Byte[]" becomes "image", and a plain Byte "int". An unmatched type (for
             /// example Single) gives an empty string.
             /// </summary>
             private String DefineDataType(String sTypeRecu)
@@ -491,7 +491,7 @@ namespace NET2CsSQL.BData
                     sType = "image";
                 }
 
-                if (sTypeRecu.ToLower().IndexOf("int") != -1)
+                if (sTypeRecu.ToLower().IndexOf("int") != -1 || sTypeRecu == "System.Byte")
                 {
                     sType = "int";
                 }

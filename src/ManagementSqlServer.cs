@@ -595,9 +595,9 @@ namespace NET2CsSQL.BData
             #region Conversion
 
             /// <summary>
-            /// The checks run in order and the last match wins. "System.Int32" → "int" and
-            /// "System.Byte[]" → "image". A type matching nothing, such as Single, returns an empty
-            /// string.
+            /// The checks run in order and the last match wins. "System.Int32" → "int",
+            /// "System.Byte" (tinyint) → "int" and "System.Byte[]" → "image". A type matching
+            /// nothing, such as Single, returns an empty string.
             /// </summary>
             private String DefineDataType(String sTypeRecu)
             {
@@ -643,7 +643,7 @@ namespace NET2CsSQL.BData
                     sType = "int";
                 }
 
-                if (sTypeRecu == "System.Int32")
+                if (sTypeRecu == "System.Int32" || sTypeRecu == "System.Byte")
                 {
                     sType = "int";
                 }

@@ -27,6 +27,7 @@ namespace Stubs
         {
             ["char"] = typeof(string), ["varchar"] = typeof(string), ["text"] = typeof(string), ["memo"] = typeof(string),
             ["int"] = typeof(int), ["integer"] = typeof(int), ["long"] = typeof(int), ["counter"] = typeof(int),
+            ["tinyint"] = typeof(byte), ["byte"] = typeof(byte),
             ["bit"] = typeof(bool), ["yesno"] = typeof(bool), ["boolean"] = typeof(bool),
             ["date"] = typeof(DateTime), ["datetime"] = typeof(DateTime),
             ["decimal"] = typeof(decimal), ["numeric"] = typeof(decimal), ["currency"] = typeof(decimal), ["money"] = typeof(decimal),

@@ -16,7 +16,7 @@ namespace BackEnd.Tests
         private static readonly string[] aAccessDatabase =
         {
             "CREATE TABLE Customer (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name TEXT(50) NOT NULL, Code CHAR(10), Notes MEMO,"
-                + " Active YESNO, Born DATETIME, Balance CURRENCY, Photo LONGBINARY, Rate DOUBLE)",
+                + " Active YESNO, Born DATETIME, Balance CURRENCY, Photo LONGBINARY, Rate DOUBLE, Qty BYTE)",
             "CREATE TABLE Orders (OrderId INTEGER PRIMARY KEY AUTOINCREMENT, CustomerId LONG NOT NULL REFERENCES Customer (Id), Label TEXT(20))",
             "CREATE VIEW CustomerOrders AS SELECT Customer.Name, Orders.Label FROM Customer INNER JOIN Orders ON Orders.CustomerId = Customer.Id",
             "INSERT INTO Customer (Name, Active) VALUES ('Ann', 1)",
@@ -40,7 +40,7 @@ namespace BackEnd.Tests
 
             Assert.Equal(new[] { "Customer", "Orders" }, oProject.Tables.Select(oTable => oTable.TableName));
             Table oCustomer = oProject.Tables[0];
-            Assert.Equal(new[] { "Id:int", "Name:char(50)", "Code:char(10)", "Notes:text", "Active:bit", "Born:datetime", "Balance:decimal", "Photo:image", "Rate:decimal" },
+            Assert.Equal(new[] { "Id:int", "Name:char(50)", "Code:char(10)", "Notes:text", "Active:bit", "Born:datetime", "Balance:decimal", "Photo:image", "Rate:decimal", "Qty:int" },
                 oCustomer.Columns.Select(oColumn => oColumn.ColumnName + ":" + oColumn.Type));
             Assert.True(oCustomer.Columns[0].isPrimaryKey && oCustomer.Columns[0].isAutoIncrement && !oCustomer.Columns[0].isAllowDbNull);
             Assert.True(oCustomer.isAutoIncrement);
@@ -53,7 +53,7 @@ namespace BackEnd.Tests
             View oView = oProject.Views.Single();
             Assert.Equal("CustomerOrders", oView.ViewName);
             Assert.Equal(new[] { "Name:char(50)", "Label:char(20)" }, oView.Columns.Select(oColumn => oColumn.ColumnName + ":" + oColumn.Type));
-            Assert.Equal(new[] { "1|Ann|||1||||", "2|Bob|B||||||" }, oCustomer.Rows.Select(oRow => string.Join("|", oRow.Cells.Select(oCell => oCell.Value))));
+            Assert.Equal(new[] { "1|Ann|||1|||||", "2|Bob|B|||||||" }, oCustomer.Rows.Select(oRow => string.Join("|", oRow.Cells.Select(oCell => oCell.Value))));
             new ManagementXml().GenerateXml(oProject, oFolder.File("shop.xml"));
             Assert.Contains("<Name>Bob</Name>", File.ReadAllText(oFolder.File("shop.xml")));
         }

@@ -21,7 +21,7 @@ namespace BackEnd.Tests
             foreach (string sRequest in new[]
             {
                 "CREATE TABLE [Customer] ([Id] int IDENTITY (1,1) PRIMARY KEY, [Name] varchar(40) NOT NULL, [Notes] text, [Active] bit,"
-                    + " [Born] datetime, [Balance] decimal(10,2), [Photo] image, [Key] uniqueidentifier)",
+                    + " [Born] datetime, [Balance] decimal(10,2), [Photo] image, [Key] uniqueidentifier, [Level] tinyint)",
                 "CREATE TABLE [Orders] ([OrderId] int IDENTITY (1,1) PRIMARY KEY, [CustomerId] int NOT NULL, [Label] varchar(20),"
                     + " CONSTRAINT [FK_Orders_Customer] FOREIGN KEY ([CustomerId]) REFERENCES [Customer] ([Id]))",
                 "CREATE VIEW [CustomerOrders] AS SELECT [Customer].[Name], [Orders].[Label] FROM [Customer] JOIN [Orders] ON [Orders].[CustomerId] = [Customer].[Id]",
@@ -47,7 +47,7 @@ namespace BackEnd.Tests
 
             Assert.Equal(new[] { "Customer", "Orders" }, oProject.Tables.Select(oTable => oTable.TableName));
             Table oCustomer = oProject.Tables[0];
-            Assert.Equal(new[] { "Id:int", "Name:char(40)", "Notes:text", "Active:bit", "Born:datetime", "Balance:decimal", "Photo:image", "Key:uniqueidentifier" },
+            Assert.Equal(new[] { "Id:int", "Name:char(40)", "Notes:text", "Active:bit", "Born:datetime", "Balance:decimal", "Photo:image", "Key:uniqueidentifier", "Level:int" },
                 oCustomer.Columns.Select(oColumn => oColumn.ColumnName + ":" + oColumn.Type));
             Assert.True(oCustomer.Columns[0].isPrimaryKey && oCustomer.Columns[0].isAutoIncrement && oCustomer.isAutoIncrement);
             Assert.False(oCustomer.Columns[1].isAllowDbNull);
