@@ -320,15 +320,14 @@ namespace NET2CsSQL.BData
         {
             try
             {
-                XmlWriter oXmlWriter;
                 XmlWriterSettings oSettings = new XmlWriterSettings();
                 oSettings.Indent = true;
                 oSettings.Encoding = System.Text.Encoding.UTF8;
-                oXmlWriter = XmlWriter.Create(sXmlToolsPath, oSettings);
+                using XmlWriter oXmlWriter = XmlWriter.Create(sXmlToolsPath, oSettings);
 
                 // Writes Tools/Tool/Name and Path, the same layout that GetExternalTools reads.
-                // Any exception, such as an unwritable path, is swallowed, so the caller is never
-                // told the save failed.
+                // Any exception, such as an unwritable path, reaches the caller, and the writer
+                // is closed.
                 oXmlWriter.WriteStartElement("Tools");
                 foreach (Tool oTool in oToolCollection)
                 {
@@ -344,6 +343,7 @@ namespace NET2CsSQL.BData
             }
             catch (System.Exception)
             {
+                throw;
             }
 
         }

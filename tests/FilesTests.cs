@@ -118,6 +118,7 @@ namespace BackEnd.Tests
             oXml.SaveTools(aTools, oFolder.File("tools.xml"));
 
             Assert.Equal(aTools.Select(oTool => oTool.Name + "|" + oTool.Path), oXml.GetExternalTools(oFolder.File("tools.xml")).Select(oTool => oTool.Name + "|" + oTool.Path));
+            Assert.Throws<DirectoryNotFoundException>(() => oXml.SaveTools(aTools, oFolder.File("missing/tools.xml")));
         }
 
         #endregion
