@@ -190,14 +190,13 @@ namespace NET2CsSQL.BData
         /// <param name="sReceived"></param>
         public string FormatString(string sReceived)
         {
-            // This strips characters rather than escaping them, so the value "a/b <c>" is written
-            // as "ab c". WriteElementString already escapes < and >, so the removal changes the
-            // data and is not needed for well-formed output.
-            return sReceived.Replace("/", "").Replace("<", "").Replace(">", "").Replace("°", "");
+            // WriteElementString escapes what XML needs, such as < and >, so the value is kept as
+            // it is: "a/b <c>" is read back as "a/b <c>".
+            return sReceived;
         }
 
         /// <summary>
-        /// Same removals as FormatString, and spaces become underscores because element names
+        /// Removes "/", "<", ">" and "°", and spaces become underscores because element names
         /// cannot contain spaces. For example "Order Date" becomes "Order_Date". Names that start
         /// with a digit or hold other punctuation are passed through unchanged, and XmlWriter
         /// throws on them.

@@ -38,7 +38,7 @@ namespace BackEnd.Tests
         {
             using TempFolder oFolder = new TempFolder();
             Project oProject = new Project();
-            oProject.Tables.Add(NewTable("Customer", new[] { "Id", "Full Name" }, new[] { "1", "Ann Lee" }, new[] { "2", "Bob" }));
+            oProject.Tables.Add(NewTable("Customer", new[] { "Id", "Full Name" }, new[] { "1", "Ann Lee, 1/2 <b> 20°" }, new[] { "2", "Bob" }));
             oProject.Tables.Add(NewTable("Empty", new[] { "Code", "Label" }));
             Table oSkipped = NewTable("Skipped", new[] { "X" }, new[] { "1" });
             oSkipped.Generate = false;
@@ -54,6 +54,7 @@ namespace BackEnd.Tests
             Project oRead = new ManagementXml().OpenXmlFile(oFolder.File("project.xml"));
             Assert.Equal(new[] { "Customer", "Empty" }, oRead.Tables.Select(oTable => oTable.TableName));
             Assert.Equal(new[] { "Id", "Full_Name" }, oRead.Tables[0].Columns.Select(oColumn => oColumn.ColumnName));
+            Assert.Equal(new[] { "1", "Ann Lee, 1/2 <b> 20°" }, oRead.Tables[0].Rows[0].Cells.Select(oCell => oCell.Value));
             Assert.Equal(new[] { "2", "Bob" }, oRead.Tables[0].Rows[1].Cells.Select(oCell => oCell.Value));
             // A table with no rows is written as one blank row, so that its columns stay.
             Assert.Equal(new[] { "Code", "Label" }, oRead.Tables[1].Columns.Select(oColumn => oColumn.ColumnName));
