@@ -42,7 +42,7 @@ namespace NET2CsSQL.BData
                         // Characters that code page cannot represent are replaced in the report.
                         // .NET knows that code page only once the code-pages provider is registered.
                         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-                        StreamWriter sw = new StreamWriter(sReportHtmlPath, false, Encoding.GetEncoding(1252));
+                        using StreamWriter sw = new StreamWriter(sReportHtmlPath, false, Encoding.GetEncoding(1252));
 
                         oXmlDoc.Load(sXmlTracesPath);
                         xslTransform.Load(sXsltPath);
@@ -60,9 +60,9 @@ namespace NET2CsSQL.BData
                 }
             }
             #region Catch
-            catch (System.Exception oEx)
+            catch (System.Exception)
             {
-                throw oEx;
+                throw;
             }
             #endregion
 

@@ -221,7 +221,9 @@ namespace NET2CsSQL.BData
                     MySqlCommand command = new MySqlCommand();
                     command.CommandText = QueryString2;
                     command.CommandType = CommandType.Text;
-                    command.Connection = TheConnect(this.SConnectionString);
+                    // Disposed at the end of each table, also when DESCRIBE fails.
+                    using MySqlConnection oDescribeConnection = TheConnect(this.SConnectionString);
+                    command.Connection = oDescribeConnection;
                     reader2 = command.ExecuteReader();
                     while (reader2.Read())
                     {

@@ -86,11 +86,10 @@ namespace NET2CsSQL.BData
         {
             try
             {
-                XmlWriter oXmlWriter;
                 XmlWriterSettings oSettings = new XmlWriterSettings();
                 oSettings.Indent = true;
                 oSettings.Encoding = System.Text.Encoding.UTF8;
-                oXmlWriter = XmlWriter.Create(sFilePath, oSettings);
+                using XmlWriter oXmlWriter = XmlWriter.Create(sFilePath, oSettings);
 
                 oXmlWriter.WriteStartElement("root");
                 foreach (Table oTable in oProject.Tables)
@@ -130,7 +129,7 @@ namespace NET2CsSQL.BData
                                 {
                                     // Cells are read by column index, so a row with fewer cells
                                     // than the table has columns throws here. The exception is
-                                    // rethrown and the XML file is left unfinished.
+                                    // rethrown, the writer closed and no schema written.
                                     oXmlWriter.WriteElementString(this.FormatElement(oTable.Columns[iColumn].ColumnName), this.FormatString(oTable.Rows[iRow].Cells[iColumn].Value.ToString()));
                                 }
 
@@ -233,7 +232,7 @@ namespace NET2CsSQL.BData
             {
                 oIntellisenseKeywordCollection = new NETIntelli.IntellisenseKeywordCollection();
 
-                XmlReader oXmlReader = XmlReader.Create(sXmlKeywordFilePath);
+                using XmlReader oXmlReader = XmlReader.Create(sXmlKeywordFilePath);
 
                 while (oXmlReader.Read())
                 {
@@ -273,7 +272,7 @@ namespace NET2CsSQL.BData
 
                 Tool oTool = null;
 
-                XmlReader oXmlReader = XmlReader.Create(sXmlToolsPath);
+                using XmlReader oXmlReader = XmlReader.Create(sXmlToolsPath);
 
                 while (oXmlReader.Read())
                 {
