@@ -312,11 +312,11 @@ namespace NET2CsSQL.BData
             {
                 RelationCollection oTableRelationCollection = new RelationCollection();
 
-                foreach (Relation iRelation in oFindRelationCollection)
+                foreach (Relation oRelation in oFindRelationCollection)
                 {
-                    if (iRelation.ChildTableName == sChildTableName)
+                    if (oRelation.ChildTableName == sChildTableName)
                     {
-                        oTableRelationCollection.Add(iRelation);
+                        oTableRelationCollection.Add(oRelation);
                     }
                 }
 
@@ -371,18 +371,18 @@ namespace NET2CsSQL.BData
 
                 // Add all the fields of the table
                 int CountSelect = 0;
-                foreach (Column iColumn in oTable.Columns)
+                foreach (Column oColumn in oTable.Columns)
                 {
                     // CountSelect only tells the first column apart, so that a comma goes before
                     // every later column.
                     if (CountSelect == 0)
                     {
-                        sCommandText = sCommandText + "[" + iColumn.ColumnName + "]";
+                        sCommandText = sCommandText + "[" + oColumn.ColumnName + "]";
                         CountSelect = CountSelect + 1;
                     }
                     else
                     {
-                        sCommandText = sCommandText + ",[" + iColumn.ColumnName + "]";
+                        sCommandText = sCommandText + ",[" + oColumn.ColumnName + "]";
                     }
                 }
 
@@ -406,39 +406,39 @@ namespace NET2CsSQL.BData
             {
                 bool bTest = false;
 
-                foreach (Table iTable in oProject.Tables)
+                foreach (Table oTable in oProject.Tables)
                 {
                     // A table that references itself counts as referenced here.
-                    foreach (Table iCurrentTable in oProject.Tables)
+                    foreach (Table oCurrentTable in oProject.Tables)
                     {
-                        foreach (Relation iRelation in iCurrentTable.Relations)
+                        foreach (Relation oRelation in oCurrentTable.Relations)
                         {
-                            if (iRelation.ParentTableName == iTable.TableName)
+                            if (oRelation.ParentTableName == oTable.TableName)
                             {
                                 bTest = true;
                             }
                         }
                     }
 
-                    if (iTable.Relations.Count == 0)
+                    if (oTable.Relations.Count == 0)
                     {
                         if (bTest == true)
                         {
-                            iTable.IntegrityLevel = 1;
+                            oTable.IntegrityLevel = 1;
                         }
                     }
 
-                    if (iTable.Relations.Count > 0)
+                    if (oTable.Relations.Count > 0)
                     {
                         if (bTest == true)
                         {
-                            iTable.IntegrityLevel = 2;
+                            oTable.IntegrityLevel = 2;
                         }
                     }
 
-                    if (iTable.Relations.Count > 0 && bTest == false)
+                    if (oTable.Relations.Count > 0 && bTest == false)
                     {
-                        iTable.IntegrityLevel = 3;
+                        oTable.IntegrityLevel = 3;
                     }
 
                     // The flag is reset so that one table's result does not carry over to the

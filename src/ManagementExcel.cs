@@ -66,17 +66,17 @@ namespace NET2CsSQL.BData
                 OleDbDataReader dr;
                 // The Excel OLE DB provider lists each worksheet as a table whose name ends in
                 // "$"; named ranges have no "$", so only sheets pass this filter.
-                foreach (DataRow x in oOleDbConnection.GetSchema("tables").Rows)
+                foreach (DataRow oSchemaRow in oOleDbConnection.GetSchema("tables").Rows)
                 {
                     if (
-                        x["TABLE_TYPE"].ToString() == "TABLE" &&
-                        x["TABLE_NAME"].ToString().IndexOf("$") != -1)
+                        oSchemaRow["TABLE_TYPE"].ToString() == "TABLE" &&
+                        oSchemaRow["TABLE_NAME"].ToString().IndexOf("$") != -1)
                     {
                         Table oTable = new Table();
                         // The model keeps the sheet name without "$"; BuildCommandText adds it
                         // back when querying, so the two must stay in step.
-                        oTable.TableName = x["Table_Name"].ToString().Replace("$", "");
-                        string sTableNameTemp = x["TABLE_NAME"].ToString();
+                        oTable.TableName = oSchemaRow["Table_Name"].ToString().Replace("$", "");
+                        string sTableNameTemp = oSchemaRow["TABLE_NAME"].ToString();
                         // KeyInfo makes GetSchemaTable fill IsKey and AllowDBNull; the rows
                         // are read afterwards by GetDataOfTable.
                         OleDbCommand sqlCommande = new OleDbCommand("SELECT * FROM [" + sTableNameTemp + "]", this.oOleDbConnection);

@@ -49,10 +49,10 @@ namespace NET2CsSQL.BData
                 MySqlDataReader dr = sqlCommande.ExecuteReader();
                 dt.Load(dr);
                 dr.Close();
-                foreach (DataRow x in dt.Rows)
+                foreach (DataRow oRow in dt.Rows)
                 {
                     StoredProcedure oStoredProcedure = new StoredProcedure();
-                    oStoredProcedure.Name = x["name"].ToString();
+                    oStoredProcedure.Name = oRow["name"].ToString();
                     // Runs while the same connection is open; the first reader was already read
                     // into dt and closed so this command can use the connection.
                     oStoredProcedure.Value = this.ExtractStoredText(oStoredProcedure.Name);
@@ -122,11 +122,11 @@ namespace NET2CsSQL.BData
             try
             {
                 MySqlDataReader dr;
-                foreach (DataRow x in oSqlConnection.GetSchema("Views").Rows)
+                foreach (DataRow oSchemaRow in oSqlConnection.GetSchema("Views").Rows)
                 {
                     View oView = new View();
-                    oView.ViewName = x["Table_Name"].ToString();
-                    string sTableNameTemp = x["TABLE_NAME"].ToString();
+                    oView.ViewName = oSchemaRow["Table_Name"].ToString();
+                    string sTableNameTemp = oSchemaRow["TABLE_NAME"].ToString();
                     if (
                         (sTableNameTemp != "sysdiagrams") &&
                         (sTableNameTemp != "dtproperties")
@@ -216,23 +216,23 @@ namespace NET2CsSQL.BData
                     oTable.TableName = reader.GetString(0);
                     // Backticks in the name are doubled so the name stays a single quoted
                     // identifier, e.g. a`b becomes `a``b`.
-                    String QueryString2 = "DESCRIBE `" + reader.GetString(0).Replace("`", "``") + "`";
-                    MySqlDataReader reader2;
+                    String sDescribeQuery = "DESCRIBE `" + reader.GetString(0).Replace("`", "``") + "`";
+                    MySqlDataReader oDescribeReader;
                     MySqlCommand command = new MySqlCommand();
-                    command.CommandText = QueryString2;
+                    command.CommandText = sDescribeQuery;
                     command.CommandType = CommandType.Text;
                     // Disposed at the end of each table, also when DESCRIBE fails.
                     using MySqlConnection oDescribeConnection = TheConnect(this.SConnectionString);
                     command.Connection = oDescribeConnection;
-                    reader2 = command.ExecuteReader();
-                    while (reader2.Read())
+                    oDescribeReader = command.ExecuteReader();
+                    while (oDescribeReader.Read())
                     {
 
                         Column oColumn = new Column();
-                        oColumn.ColumnName = reader2.GetValue(0).ToString();
+                        oColumn.ColumnName = oDescribeReader.GetValue(0).ToString();
                         // DESCRIBE returns Field in column 0 and Type in column 1; the MySQL type
                         // text is kept as is.
-                        oColumn.Type = reader2.GetValue(1).ToString();
+                        oColumn.Type = oDescribeReader.GetValue(1).ToString();
                         oTable.Columns.Add(oColumn);
                     }
                     // Closes each DESCRIBE connection as soon as its columns are read; the SHOW
@@ -271,11 +271,11 @@ namespace NET2CsSQL.BData
         private RelationCollection FindTableRelations(string sChildTableName)
         {
             RelationCollection oTableRelations = new RelationCollection();
-            foreach (Relation V in this.oFindRelationCollection)
+            foreach (Relation oRelation in this.oFindRelationCollection)
             {
-                if (V.ChildTableName == sChildTableName)
+                if (oRelation.ChildTableName == sChildTableName)
                 {
-                    oTableRelations.Add(V);
+                    oTableRelations.Add(oRelation);
                 }
             }
             return oTableRelations;

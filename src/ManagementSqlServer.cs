@@ -76,10 +76,10 @@ namespace NET2CsSQL.BData
                 oTable.Load(oDataReader);
                 oDataReader.Close();
 
-                foreach (DataRow iRow in oTable.Rows)
+                foreach (DataRow oRow in oTable.Rows)
                 {
                     StoredProcedure oProcedure = new StoredProcedure();
-                    oProcedure.Name = iRow["name"].ToString();
+                    oProcedure.Name = oRow["name"].ToString();
                     oProcedure.Value = ExtractStoredText(oProcedure.Name);
                     oCollectionProcedure.Add(oProcedure);
                 }
@@ -179,9 +179,9 @@ namespace NET2CsSQL.BData
 
                                 oCurrentTable.ViewName = oTable.Rows[iLoop].ItemArray[2].ToString();
 
-                            string oCurrentTableName = oTable.Rows[iLoop].ItemArray[2].ToString();
+                            string sCurrentTableName = oTable.Rows[iLoop].ItemArray[2].ToString();
 
-                            switch (oCurrentTableName)
+                            switch (sCurrentTableName)
                             {
                                 case "syssegments":
                                     break;
@@ -196,7 +196,7 @@ namespace NET2CsSQL.BData
 
                                     // Closing brackets are doubled so that a name containing "]"
                                     // still quotes correctly.
-                                    SqlDataReader oDataReader = new SqlCommand("SELECT * FROM [" + oCurrentTableName.Replace("]", "]]") + "]", oSqlConnection).ExecuteReader(CommandBehavior.KeyInfo);
+                                    SqlDataReader oDataReader = new SqlCommand("SELECT * FROM [" + sCurrentTableName.Replace("]", "]]") + "]", oSqlConnection).ExecuteReader(CommandBehavior.KeyInfo);
 
                                     foreach (DataRow row in oDataReader.GetSchemaTable().Rows)
                                     {
@@ -280,8 +280,8 @@ namespace NET2CsSQL.BData
 
                         oCurrentTable.TableName = oRow["Table_Name"].ToString();
 
-                        string oCurrentTableName = oRow["TABLE_NAME"].ToString();
-                        switch (oCurrentTableName)
+                        string sCurrentTableName = oRow["TABLE_NAME"].ToString();
+                        switch (sCurrentTableName)
                         {
                             case "sysdiagrams":
                                 break;
@@ -295,7 +295,7 @@ namespace NET2CsSQL.BData
 
                                     // KeyInfo is what fills IsKey, IsIdentity and IsAutoIncrement
                                     // in the schema table.
-                                    SqlDataReader oDataReader = new SqlCommand("SELECT * FROM [" + oCurrentTableName.Replace("]", "]]") + "]", oSqlConnection).ExecuteReader(CommandBehavior.KeyInfo);
+                                    SqlDataReader oDataReader = new SqlCommand("SELECT * FROM [" + sCurrentTableName.Replace("]", "]]") + "]", oSqlConnection).ExecuteReader(CommandBehavior.KeyInfo);
 
                                     foreach (DataRow row in oDataReader.GetSchemaTable().Rows)
                                     {
@@ -407,11 +407,11 @@ namespace NET2CsSQL.BData
             {
                 RelationCollection oTableRelationCollection = new RelationCollection();
 
-                foreach (Relation iRelation in oFindRelationCollection)
+                foreach (Relation oRelation in oFindRelationCollection)
                 {
-                    if (iRelation.ChildTableName == sChildTableName)
+                    if (oRelation.ChildTableName == sChildTableName)
                     {
-                        oTableRelationCollection.Add(iRelation);
+                        oTableRelationCollection.Add(oRelation);
                     }
                 }
 
@@ -488,16 +488,16 @@ namespace NET2CsSQL.BData
 
                 // Add all the fields of the table
                 int CountSelect = 0;
-                foreach (Column iColumn in oTable.Columns)
+                foreach (Column oColumn in oTable.Columns)
                 {
                     if (CountSelect == 0)
                     {
-                        sCommandText = sCommandText + "[" + iColumn.ColumnName.Replace("]", "]]") + "]";
+                        sCommandText = sCommandText + "[" + oColumn.ColumnName.Replace("]", "]]") + "]";
                         CountSelect = CountSelect + 1;
                     }
                     else
                     {
-                        sCommandText = sCommandText + ",[" + iColumn.ColumnName.Replace("]", "]]") + "]";
+                        sCommandText = sCommandText + ",[" + oColumn.ColumnName.Replace("]", "]]") + "]";
                     }
                 }
 
@@ -520,16 +520,16 @@ namespace NET2CsSQL.BData
 
                 // Add all the fields of the table
                 int CountSelect = 0;
-                foreach (Column iColumn in oTable.Columns)
+                foreach (Column oColumn in oTable.Columns)
                 {
                     if (CountSelect == 0)
                     {
-                        sCommandText = sCommandText + "[" + iColumn.ColumnName.Replace("]", "]]") + "]";
+                        sCommandText = sCommandText + "[" + oColumn.ColumnName.Replace("]", "]]") + "]";
                         CountSelect = CountSelect + 1;
                     }
                     else
                     {
-                        sCommandText = sCommandText + ",[" + iColumn.ColumnName.Replace("]", "]]") + "]";
+                        sCommandText = sCommandText + ",[" + oColumn.ColumnName.Replace("]", "]]") + "]";
                     }
                 }
 
@@ -552,38 +552,38 @@ namespace NET2CsSQL.BData
             {
                 bool bTest = false;
 
-                foreach (Table iTable in oProject.Tables)
+                foreach (Table oTable in oProject.Tables)
                 {
-                    foreach (Table iCurrentTable in oProject.Tables)
+                    foreach (Table oCurrentTable in oProject.Tables)
                     {
-                        foreach (Relation iRelation in iCurrentTable.Relations)
+                        foreach (Relation oRelation in oCurrentTable.Relations)
                         {
-                            if (iRelation.ParentTableName == iTable.TableName)
+                            if (oRelation.ParentTableName == oTable.TableName)
                             {
                                 bTest = true;
                             }
                         }
                     }
 
-                    if (iTable.Relations.Count == 0)
+                    if (oTable.Relations.Count == 0)
                     {
                         if (bTest == true)
                         {
-                            iTable.IntegrityLevel = 1;
+                            oTable.IntegrityLevel = 1;
                         }
                     }
 
-                    if (iTable.Relations.Count > 0)
+                    if (oTable.Relations.Count > 0)
                     {
                         if (bTest == true)
                         {
-                            iTable.IntegrityLevel = 2;
+                            oTable.IntegrityLevel = 2;
                         }
                     }
 
-                    if (iTable.Relations.Count > 0 && bTest == false)
+                    if (oTable.Relations.Count > 0 && bTest == false)
                     {
-                        iTable.IntegrityLevel = 3;
+                        oTable.IntegrityLevel = 3;
                     }
 
                     bTest = false;
