@@ -37,7 +37,6 @@ namespace NET2CsSQL.BData
         public Project Load(String sConnectionString)
         {
             oProject = new Project();
-            oFindRelationCollection = new RelationCollection();
 
             // On se connecte.
             CreateConnection(sConnectionString);
@@ -70,7 +69,6 @@ namespace NET2CsSQL.BData
             {
                 try
                 {
-                    oOleDbConnection = null;
                     oOleDbConnection = new OleDbConnection();
                     oOleDbConnection.ConnectionString = sConnectionString;
                     oOleDbConnection.Open();
@@ -106,7 +104,6 @@ namespace NET2CsSQL.BData
             private TableCollection LoadTables()
             {
                 TableCollection oTableCollection = new TableCollection();
-                DataTable oTable = new DataTable();
 
                 try
                 {
@@ -199,7 +196,6 @@ namespace NET2CsSQL.BData
             private ViewTableCollection LoadViews()
             {
                 ViewTableCollection oTableCollection = new ViewTableCollection();
-                DataTable oTable = new DataTable();
 
                 // open new connection for view...
                 oOleDbConnection.Open();
@@ -534,7 +530,7 @@ namespace NET2CsSQL.BData
                 catch (System.Data.OleDb.OleDbException oE)
                 {
                     bSuccess = false;
-                    string sMessage = "error : " +oE.Message.ToString();
+                    string sMessage = "error : " +oE.Message;
                     this.LaunchDelegueGenerationProgress(sRequest, sMessage, true);
                 
                 }
@@ -569,7 +565,7 @@ namespace NET2CsSQL.BData
                 }
                 catch (System.Data.OleDb.OleDbException oE)
                 {
-                    string sMessage = "error : " + oE.Message.ToString();
+                    string sMessage = "error : " + oE.Message;
                     this.LaunchDelegueGenerationProgress(sRequest, sMessage, true);
                 }
                 return oTable;

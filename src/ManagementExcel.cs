@@ -60,7 +60,6 @@ namespace NET2CsSQL.BData
         private TableCollection GetTables()
         {
             TableCollection oTables = new TableCollection();
-            DataTable dt = new DataTable();
             try
             {
                 OleDbDataReader dr;
@@ -252,7 +251,7 @@ namespace NET2CsSQL.BData
             catch (Exception ex)
             {
                 bTest = false;
-                string sMessage = "error : " + ex.Message.ToString();
+                string sMessage = "error : " + ex.Message;
                 this.LaunchDelegueGenerationProgress(sRequest, sMessage, true);
             }
             // Not in a finally block, but the catch above takes every exception, so this is
@@ -280,7 +279,7 @@ namespace NET2CsSQL.BData
             }
             catch (Exception ex)
             {
-                string sMessage = "error : " + ex.Message.ToString();
+                string sMessage = "error : " + ex.Message;
                 this.LaunchDelegueGenerationProgress(sRequest, sMessage, true);
                 // Unlike ExecuteRequestNonQuery, the error is both reported and rethrown to the
                 // caller.

@@ -58,7 +58,6 @@ namespace NET2CsSQL.BData
                     oStoredProcedure.Value = this.ExtractStoredText(oStoredProcedure.Name);
                     oProcedureStoquee.Add(oStoredProcedure);
                 }
-                dr.Close();
             }
             finally
             {
@@ -93,7 +92,6 @@ namespace NET2CsSQL.BData
             {
                 oSqlConnection = null;
                 oSqlConnection = new MySqlConnection(sConnectionString);
-                oSqlConnection.ConnectionString = sConnectionString;
                 oSqlConnection.Open();
             }
             catch (Exception ex)
@@ -115,7 +113,6 @@ namespace NET2CsSQL.BData
         private ViewTableCollection LoadDatabaseViews()
         {
             ViewTableCollection oViews = new ViewTableCollection();
-            DataTable dt = new DataTable();
             // Opens the shared connection here and closes it in finally, so the caller must not
             // have it open already.
             oSqlConnection.Open();
@@ -196,8 +193,7 @@ namespace NET2CsSQL.BData
         }
         private TableCollection LoadTables()
         {
-            TableCollection oTables = null;
-            oTables = new TableCollection();
+            TableCollection oTables = new TableCollection();
             MySqlDataReader reader;
             MySqlCommand cmd = new MySqlCommand();
             try
@@ -487,7 +483,7 @@ namespace NET2CsSQL.BData
             catch (Exception ex)
             {
                 bTest = false;
-                string sMessage = "error : " + ex.Message.ToString();
+                string sMessage = "error : " + ex.Message;
                 LaunchDelegueGenerationProgress(sRequest, sMessage, true);
 
             }
@@ -516,7 +512,7 @@ namespace NET2CsSQL.BData
             }
             catch (MySqlException ex)
             {
-                string sMessage = "error : " + ex.Message.ToString();
+                string sMessage = "error : " + ex.Message;
                 this.LaunchDelegueGenerationProgress(sRequest, sMessage, true);
             }
             finally
@@ -541,13 +537,11 @@ namespace NET2CsSQL.BData
         /// </summary>
         public static MySqlConnection TheConnect(String sConnectionString)
         {
-            String conString = sConnectionString;
             MySqlConnection conn = null;
             try
             {
                 // create new mysql connection object
-                conn = new MySqlConnection(conString);
-                conn.ConnectionString = conString;
+                conn = new MySqlConnection(sConnectionString);
                 // open mysql database connection
 
                 conn.Open();

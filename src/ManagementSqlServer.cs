@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.Data;
-using System.Linq;
 using NET2CsSQL.BObject;
 
 namespace NET2CsSQL.BData
@@ -34,7 +33,6 @@ namespace NET2CsSQL.BData
         public Project Load(String sConnectionString)
         {
             oProject = new Project();
-            oFindRelationCollection = new RelationCollection();
             
             // On se connecte.
             CreateConnection(sConnectionString);
@@ -83,7 +81,6 @@ namespace NET2CsSQL.BData
                     oProcedure.Value = ExtractStoredText(oProcedure.Name);
                     oCollectionProcedure.Add(oProcedure);
                 }
-                oDataReader.Close();
             }
             finally
             {
@@ -125,7 +122,6 @@ namespace NET2CsSQL.BData
             {
                 try
                 {
-                    oSqlConnection = null;
                     oSqlConnection = new SqlConnection();
                     oSqlConnection.ConnectionString = sConnectionString;
                     oSqlConnection.Open();
@@ -159,7 +155,7 @@ namespace NET2CsSQL.BData
             private ViewTableCollection LoadDatabaseViews()
             {
                 ViewTableCollection oTableCollection = new ViewTableCollection();
-                DataTable oTable = new DataTable();
+                DataTable oTable;
 
                 // Open new connection for view...
                 oSqlConnection.Open();
@@ -270,7 +266,6 @@ namespace NET2CsSQL.BData
             private TableCollection LoadTables()
             {
                 TableCollection oTableCollection = new TableCollection();
-                DataTable oTable = new DataTable();
 
                 try
                 {
@@ -685,7 +680,7 @@ namespace NET2CsSQL.BData
                 catch (System.Data.SqlClient.SqlException oE)
                 {
                     bSuccess = false;
-                    string sMessage = "error : " + oE.Message.ToString();
+                    string sMessage = "error : " + oE.Message;
                     this.LaunchDelegueGenerationProgress(sRequest, sMessage, true);
 
                 }
@@ -718,7 +713,7 @@ namespace NET2CsSQL.BData
                 }
                 catch (SqlException oE)
                 {
-                    string sMessage = "error : " + oE.Message.ToString();
+                    string sMessage = "error : " + oE.Message;
                     this.LaunchDelegueGenerationProgress(sRequest, sMessage, true);
                 }
                 return oTable;

@@ -56,7 +56,6 @@ namespace NET2CsSQL.BData
                 {
                     Column oNewColumn = new Column();
                     oNewColumn.ColumnName = oColumn.ColumnName;
-                    oNewColumn.ColumnName = oColumn.ColumnName;
                     oTable.Columns.Add(oNewColumn);
                 }
 
@@ -172,7 +171,6 @@ namespace NET2CsSQL.BData
                     oDataSet.ReadXmlSchema(sFilePath);
                     string sFilePathShema = System.IO.Path.ChangeExtension(sFilePath, "xsd");
                     oManagementIO.WriteAllText(sFilePathShema, oDataSet.GetXmlSchema());
-                    oDataSet = null;
                 }
             }
             #region Catch
