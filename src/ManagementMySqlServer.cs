@@ -9,7 +9,7 @@ namespace NET2CsSQL.BData
         private Project oProject;
         private MySqlConnection oSqlConnection;
         private RelationCollection oFindRelationCollection;
-        private string SConnectionString;
+        private string sConnectionString;
 
         public ManagementMySqlServer()
         {
@@ -26,7 +26,7 @@ namespace NET2CsSQL.BData
         {
             oProject = new Project();
             oFindRelationCollection = new RelationCollection();
-            SConnectionString = sConnectionString;
+            this.sConnectionString = sConnectionString;
             oProject.Tables = LoadTables();
 
 
@@ -204,7 +204,7 @@ namespace NET2CsSQL.BData
                 cmd.CommandType = CommandType.Text;
                 // TheConnect opens a separate connection, so this reader and the DESCRIBE readers
                 // below never share one.
-                cmd.Connection = TheConnect(this.SConnectionString);
+                cmd.Connection = TheConnect(this.sConnectionString);
                 reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
@@ -218,7 +218,7 @@ namespace NET2CsSQL.BData
                     command.CommandText = sDescribeQuery;
                     command.CommandType = CommandType.Text;
                     // Disposed at the end of each table, also when DESCRIBE fails.
-                    using MySqlConnection oDescribeConnection = TheConnect(this.SConnectionString);
+                    using MySqlConnection oDescribeConnection = TheConnect(this.sConnectionString);
                     command.Connection = oDescribeConnection;
                     oDescribeReader = command.ExecuteReader();
                     while (oDescribeReader.Read())
@@ -496,7 +496,7 @@ namespace NET2CsSQL.BData
         public DataTable ExecuteFillRequest(string sRequest, string sConnectionString)
         {
             // Also replaces the stored connection string, so a later Load call would use this one.
-            this.SConnectionString = sConnectionString;
+            this.sConnectionString = sConnectionString;
             this.CreateConnection(sConnectionString);
             MySqlDataAdapter oMySqlDataAdapter = new MySqlDataAdapter();
             DataTable TablePrincipale = new DataTable();

@@ -163,8 +163,8 @@ namespace NET2CsSQL.BData
                 try
                 {
 
-                    // Opens a second connection for the views, since LoadTables has already closed
-                    // the first one.
+                    // The connection was opened again above for the views, since LoadTables
+                    // has closed it.
                     oTable = oSqlConnection.GetSchema("VIEWS");
 
                     int iLoop;
